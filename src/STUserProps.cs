@@ -63,7 +63,7 @@ namespace dravovio
         /// A separate Outlook instance is made for every object, used only to read the current
         /// user's name for the callback number.
         /// </summary>
-        Microsoft.Office.Interop.Outlook.Application m_app = (Microsoft.Office.Interop.Outlook.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("0006F03A-0000-0000-C000-000000000046")));
+        Microsoft.Office.Interop.Outlook.Application m_app = new Microsoft.Office.Interop.Outlook.Application();
 
         const string _separator = ":";
 

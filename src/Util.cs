@@ -130,10 +130,9 @@ namespace dravovio
             try
             {
 
-                // Creates or attaches to Outlook through its COM class ID instead of using the
-                // add-in host's application object.
-                Type type = Marshal.GetTypeFromCLSID(new Guid("0006F03A-0000-0000-C000-000000000046"));
-                Microsoft.Office.Interop.Outlook.Application app = (Microsoft.Office.Interop.Outlook.Application)Activator.CreateInstance(type);
+                // Creates or attaches to Outlook itself instead of using the add-in host's
+                // application object.
+                Microsoft.Office.Interop.Outlook.Application app = new Microsoft.Office.Interop.Outlook.Application();
                 Microsoft.Office.Interop.Outlook.MAPIFolder root = app.Session.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderContacts);
 
                 JsonObject rFolder = new JsonObject();

@@ -137,6 +137,51 @@ namespace dravovio
 		public Boolean useMyBridge { get; set; }
 	}
 
+	public class MeetingAttendee
+	{
+		public string name { get; set; }
+		public string email { get; set; }
+	}
+
+	public class MeetingAgendaItem
+	{
+		public string name { get; set; }
+		public string time { get; set; }
+		public int percent { get; set; }   // share of the meeting, 0 to 100
+	}
+
+	public class MeetingFile
+	{
+		public string url { get; set; }
+		public string filename { get; set; }
+	}
+
+	public class PstnNumbers
+	{
+		public string pstnNumber { get; set; }
+		public string countryCode { get; set; }
+	}
+
+	/// <summary>
+	/// The fields DortaDor.SetContact fills the new contact from, or the EntryID of a stored one.
+	/// </summary>
+	public class ContactParams
+	{
+		public string UniqueNativeID { get; set; }
+		public string PhoneNumber { get; set; }
+		public string EmailAddress { get; set; }
+	}
+
+	/// <summary>
+	/// ADD comes first, so a JSON document without editMode adds a meeting.
+	/// </summary>
+	public enum EditMode
+	{
+		ADD,
+		MODIFY,
+		CANCEL
+	}
+
 	public class SHMeeting
 	{
 		/// <summary>
@@ -187,8 +232,8 @@ namespace dravovio
 		/// The page opened and closed by these strings wraps the title, description, join and
 		/// dial-in sections in that order.
 		/// </summary>
-		private static string htmlStarting = "<!DOCTYPE html><html><head></head><body style='font-family: Arial, Helvetica, sans-serif;padding-left:10px'>";
-		private static string htmlEnding = "</body></html>";
+		internal static string htmlStarting = "<!DOCTYPE html><html><head></head><body style='font-family: Arial, Helvetica, sans-serif;padding-left:10px'>";
+		internal static string htmlEnding = "</body></html>";
 		
 
 		private static string setUpMeetingTitle(MeetingParams mp)
@@ -216,7 +261,7 @@ namespace dravovio
 
 		}
 
-		private static string setUpJoin(MeetingParams mp)
+		internal static string setUpJoin(MeetingParams mp)
 		{
 			return @"<table style='width: 600px;'><tr style='height:28px;'><td style='text-align: center; border-radius: 5px;  background-color: #09CF94;'><a href='[JoinURL]' style='font-size: 15px; color: white; font-family: Arial;'>[HowToJoinButton]</a></td></tr></table><br>"
 				.Replace("[JoinURL]", LinkTarget(mp.JoinURL))
@@ -257,7 +302,7 @@ namespace dravovio
 		/// Every value placed into the templates passes through here. Null, empty or whitespace
 		/// input yields "", so missing labels leave an empty cell rather than the text "null".
 		/// </summary>
-		private static string RemoveBrackets(string s)
+		internal static string RemoveBrackets(string s)
 		{
 			if(string.IsNullOrWhiteSpace(s))
 			{
@@ -273,7 +318,7 @@ namespace dravovio
 
 		}
 
-		private static string LinkTarget(string s)
+		internal static string LinkTarget(string s)
 		{
 			Uri uri;
 			// Only absolute http or https addresses survive; anything else, including a relative
@@ -301,13 +346,20 @@ namespace dravovio
 		}
 
 		/// <summary>
-		/// Builds the HTML, has Word convert it to RTF through a file on disk, and returns the RTF
-		/// bytes. Word must be installed for the COM class to be created.
+		/// Builds the HTML and has Word convert it to RTF.
 		/// </summary>
 		public static byte[] GetRTFBody(MeetingParams mp)
 		{
-			string rtfContent = SetContent(mp);
-			
+			return GetRTFBody(mp, SetContent(mp));
+		}
+
+		/// <summary>
+		/// Has Word convert the HTML to RTF through a file on disk, and returns the RTF bytes, or
+		/// SHrtf's body when Word writes nothing. Word must be installed for its Application to be
+		/// created.
+		/// </summary>
+		internal static byte[] GetRTFBody(MeetingParams mp, string rtfContent)
+		{
 			string localAppDataDirPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 			// Both paths sit under a fixed folder in local app data, so concurrent calls overwrite
 			// each other's files. File.WriteAllText does not create that folder.
@@ -322,7 +374,7 @@ namespace dravovio
 			File.WriteAllText(filePath, rtfContent);
 
 			// Start Word
-			Microsoft.Office.Interop.Word.Application wordApp = (Microsoft.Office.Interop.Word.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000209FF-0000-0000-C000-000000000046")));
+			Microsoft.Office.Interop.Word.Application wordApp = new Microsoft.Office.Interop.Word.Application();
 			object objfilePath = filePath;
 			object objrtfPath = rtfPath;
 			object missing = System.Reflection.Missing.Value;
@@ -424,4 +476,128 @@ namespace dravovio
 
 
 	}  // end class SHMPVMailMessage
+
+
+	/// <summary>
+	/// The invitation body of a meeting that isn't a video meeting: it holds what SHrtf's body
+	/// holds, in SHrtf's order, as HTML that Word converts to RTF as SHMPVMailMessage's does.
+	/// </summary>
+	class SHMailMessage
+	{
+
+		private static string setUpLabel(string label)
+		{
+			return @"<p style='font-size:16px; color:#595959'>[Label]</p>"
+				.Replace("[Label]", SHMPVMailMessage.RemoveBrackets(label));
+		}
+
+		private static string setUpLink(string url, string text)
+		{
+			return @"<a href='[Link]' style='color:#3366BB'>[Text]</a>"
+				.Replace("[Link]", SHMPVMailMessage.LinkTarget(url))
+				.Replace("[Text]", SHMPVMailMessage.RemoveBrackets(text));
+		}
+
+		private static string setUpLine(string label, string value)
+		{
+			return @"<tr><td>[Label] [Value]</td></tr>"
+				.Replace("[Label]", SHMPVMailMessage.RemoveBrackets(label))
+				.Replace("[Value]", SHMPVMailMessage.RemoveBrackets(value));
+		}
+
+		private static string setUpSubject(MeetingParams mp)
+		{
+			return @"<p style='font-size:24px'>[Subject]</p><p style='font-size:14px'>[Hostedby] [Host]</p><br>"
+				.Replace("[Subject]", SHMPVMailMessage.RemoveBrackets(mp.subject))
+				.Replace("[Hostedby]", SHMPVMailMessage.RemoveBrackets(mp.hostedbyText))
+				.Replace("[Host]", SHMPVMailMessage.RemoveBrackets(mp.host));
+		}
+
+		private static string setUpOverview(MeetingParams mp)
+		{
+			// Without overview text the section is left out, label and all.
+			if(string.IsNullOrWhiteSpace(mp.overview))
+			{
+				return "";
+			}
+
+			return setUpLabel(mp.overviewLabel)
+				+ @"<p style='font-size:14px'>[OverviewText]</p><br>"
+				.Replace("[OverviewText]", SHMPVMailMessage.RemoveBrackets(mp.overview));
+		}
+
+		private static string setUpAgenda(MeetingParams mp)
+		{
+			if (mp.agenda == null || mp.agenda.Count == 0)
+			{
+				return "";
+			}
+
+			string items = "";
+			foreach (MeetingAgendaItem mai in mp.agenda)
+			{
+				items += @"<tr><td style='width:400px'>[ItemText]</td><td>[ItemTime] [MinutesLabel]</td></tr>"
+					.Replace("[ItemText]", SHMPVMailMessage.RemoveBrackets(mai.name))
+					.Replace("[ItemTime]", SHMPVMailMessage.RemoveBrackets(mai.time))
+					.Replace("[MinutesLabel]", SHMPVMailMessage.RemoveBrackets(mp.minutesLabel));
+			}
+			return setUpLabel(mp.agendaLabel) + "<table style='width:600px;font-size:14px'>" + items + "</table><br>";
+		}
+
+		private static string setUpFiles(MeetingParams mp)
+		{
+			if (mp.files == null || mp.files.Count == 0)
+			{
+				return "";
+			}
+
+			string files = "";
+			foreach (MeetingFile mf in mp.files)
+			{
+				files += "<tr><td>" + setUpLink(mf.url, mf.filename) + "</td></tr>";
+			}
+			return setUpLabel(mp.filesLabel) + "<table style='font-size:14px'>" + files + "</table><br>";
+		}
+
+		/// <summary>
+		/// The label, the join button, then the dial-in lines, each label with its value.
+		/// </summary>
+		private static string setUpJoin(MeetingParams mp)
+		{
+			return setUpLabel(mp.howToJoinLabel)
+				+ SHMPVMailMessage.setUpJoin(mp)
+				+ "<table style='font-size:14px'>"
+				+ setUpLine(mp.localDialInLabel, mp.localDialIn)
+				+ setUpLine(mp.dialInExtensionLabel, mp.dialInExtension)
+				+ setUpLine(mp.participantCodeLabel, mp.participantCode)
+				+ "<tr><td>" + setUpLink(mp.participantURL, mp.participantURL) + "</td></tr>"
+				+ setUpLine(mp.UCBpasswordLabel, mp.UCBpassword)
+				+ setUpLine(mp.mobileAutoDialLabel, "")
+				+ setUpLine(mp.voipLabel, mp.voipNumber)
+				+ setUpLine(mp.iOSDevicesLabel, mp.iosDevicesNumber)
+				+ setUpLine(mp.otherDevicesLabel, mp.otherDevicesNumber)
+				+ setUpLine(mp.additionalCallingInfoLabel, mp.additionalCallingInfo)
+				+ "</table><br>";
+		}
+
+		private static string SetContent(MeetingParams mp)
+		{
+			return SHMPVMailMessage.htmlStarting + "\n"
+				+ setUpSubject(mp)
+				+ setUpOverview(mp)
+				+ setUpAgenda(mp)
+				+ setUpFiles(mp)
+				+ setUpJoin(mp)
+				+ SHMPVMailMessage.htmlEnding;
+		}
+
+		/// <summary>
+		/// Builds the HTML and has Word convert it to RTF, falling back to SHrtf's body.
+		/// </summary>
+		public static byte[] GetRTFBody(MeetingParams mp)
+		{
+			return SHMPVMailMessage.GetRTFBody(mp, SetContent(mp));
+		}
+
+	}  // end class SHMailMessage
 } // end dravovio
