@@ -564,8 +564,20 @@ namespace dravovio
 
             return rc;
         }
+        /// <summary>
+        /// The EntryID of the first contact in the default Contacts folder with this first name,
+        /// or "" when none has it.
+        /// </summary>
         public static string getcontactID(string firstName)
         {
+            Microsoft.Office.Interop.Outlook.Application objOLApp = new Microsoft.Office.Interop.Outlook.Application();
+            Folder objContacts = objOLApp.Session.GetDefaultFolder(OlDefaultFolders.olFolderContacts) as Folder;
+            foreach (object o in objContacts.Items)
+            {
+                ContactItem contact = o as ContactItem;
+                if (contact != null && contact.FirstName == firstName)
+                    return contact.EntryID;
+            }
             return "";
         }
 
