@@ -151,7 +151,7 @@ namespace dravovio
             s = s.Replace("[ParticipantURL]", RemoveBrackets(mp.participantURL));
 
             s = s.Replace("[AdditionalCallingInfoLabel]", RemoveBrackets(mp.additionalCallingInfoLabel));
-            s = s.Replace("[AdditionalCallingInfo]", RemoveBrackets(mp.additionalCallingInfoLabel));
+            s = s.Replace("[AdditionalCallingInfo]", RemoveBrackets(mp.additionalCallingInfo));
 
             s = s.Replace("[UCBpasswordLabel]", RemoveBrackets(mp.UCBpasswordLabel));
             s = s.Replace("[UCBpassword]", RemoveBrackets(mp.UCBpassword));

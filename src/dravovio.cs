@@ -269,12 +269,14 @@ namespace dravovio
 		}
 		private static string setUpDailInfo(MeetingParams mp)
 		{
-			// The template below always reads index 0 and index 1, so two default numbers are
-			// added when the list is empty. The defaults are written into the caller's
-			// MeetingParams, so a later call sees them as supplied. A list holding exactly one
-			// entry still fails at index 1.
+			// The template below always reads index 0 and index 1, so the default numbers fill
+			// what the list lacks: both when it is empty, the second when it holds one. The
+			// defaults are written into the caller's MeetingParams, so a later call sees them as
+			// supplied.
 			if (mp.mpvPstnNumbers.Count == 0){
 				mp.mpvPstnNumbers.Add(new PstnNumbers() { pstnNumber = "+1 800 555 0100", countryCode="US"});
+			}
+			if (mp.mpvPstnNumbers.Count == 1){
 				mp.mpvPstnNumbers.Add(new PstnNumbers() { pstnNumber = "+44 (0)20 7946 0000", countryCode = "GB" });
 			}
 			// The first number is shown with the toll-free text and the second without it,
