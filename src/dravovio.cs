@@ -230,7 +230,7 @@ namespace dravovio
 
 		/// <summary>
 		/// The page opened and closed by these strings wraps the title, description, join and
-		/// dial-in sections in that order.
+		/// dial-in sections in that order. SHMailMessage wraps its own sections in them too.
 		/// </summary>
 		internal static string htmlStarting = "<!DOCTYPE html><html><head></head><body style='font-family: Arial, Helvetica, sans-serif;padding-left:10px'>";
 		internal static string htmlEnding = "</body></html>";
