@@ -312,8 +312,11 @@ namespace dravovio
                 else if (mp.editMode == EditMode.CANCEL)
                 {
                     // Cancel only opens the existing meeting for the user. It returns before any
-                    // field, body or recipient is changed.
+                    // field, body or recipient is changed, without the flag when there is no such
+                    // meeting.
                     objappt = GetMeeting(mp);
+                    if (objappt == null)
+                        return rc;
 
                     objappt.Display();
                     rc |= (int)eOutlookItem.eMeetingAvilable;
@@ -454,11 +457,11 @@ namespace dravovio
 
         public static void CleanupDownloadedImageFiles()
         {
-            // Removes every .xbm file in that folder once the meeting has been shown. If the
-            // folder does not exist, Directory.GetFiles throws.
-            Array.ForEach(Directory.GetFiles(
-                               Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)
-                               + @"\Mitel\args\", "*.xbm"), sFile => { File.Delete(sFile); });
+            // Removes every .xbm file in that folder once the meeting has been shown. A missing
+            // folder holds no files to remove.
+            string argsPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Mitel\args\";
+            if (Directory.Exists(argsPath))
+                Array.ForEach(Directory.GetFiles(argsPath, "*.xbm"), sFile => { File.Delete(sFile); });
         }
 
         /// <summary>

@@ -19,8 +19,8 @@ namespace dravovio
             string arg = args.Length > 1 ? args[1] : null;
             try
             {
-                // The client puts its args here, and the invitation bodies and the clean-up after
-                // SetMeeting expect the folder to be there.
+                // The client puts its args here, and the invitation bodies written through Word
+                // expect the folder to be there.
                 Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Mitel\args\");
                 switch (call)
                 {

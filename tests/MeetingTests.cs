@@ -28,6 +28,19 @@ namespace dravovio.Tests
             Assert.Equal(new[] { "ann@example.test olRequired", "bob@example.test olRequired" }, Recipients(appt));
             Assert.Contains("Budget review", Body());
             Assert.EndsWith("\n2", printed);
+
+            // The client calls SetMeeting itself, also where no args folder was ever made.
+            string input = Input(new { subject = "No args folder", startTime = start.ToString("s"), endTime = start.AddHours(1).ToString("s") });
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(dir, "data"));
+            try
+            {
+                Assert.Equal(2, DortaDor.SetMeeting(SHMeeting.DeSerializeJSS(File.ReadAllText(input))));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+            }
+            Assert.Equal("No args folder", (string)Appointment().Attribute("Subject"));
         }
 
         [Fact]
@@ -101,6 +114,7 @@ namespace dravovio.Tests
             string printed = SetMeeting(0, "editMode", "CANCEL", "ewsUID", (string)Appointment().Attribute("GlobalAppointmentID"), "subject", "Other");
             Assert.Contains("Subject: Budget review", printed);
             Assert.EndsWith("\n2", printed);
+            Assert.Equal("0", SetMeeting(0, "editMode", "CANCEL", "ewsUID", "unknown"));
             Assert.Equal(stored, File.ReadAllText(Store));
         }
 
