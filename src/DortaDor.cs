@@ -597,6 +597,7 @@ namespace dravovio
             {
                 // The key's default value holds the full path to the executable.
                 outlookPath = outlook.GetValue(string.Empty).ToString();
+                outlook.Close();
             }
             else
             {
@@ -606,6 +607,7 @@ namespace dravovio
                 if (outlook != null)
                 {
                     outlookPath = outlook.GetValue(string.Empty).ToString();
+                    outlook.Close();
                 }
             }
 

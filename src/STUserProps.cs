@@ -411,10 +411,11 @@ namespace dravovio
 
                 if (String.IsNullOrEmpty(val))
                 {
-                    RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\EvroTro\\Client\\Outlook\\");
-
-                    if (key != null)
-                        val = key.GetValue(PropCallbackNumber, val) as string;
+                    using (RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\EvroTro\\Client\\Outlook\\"))
+                    {
+                        if (key != null)
+                            val = key.GetValue(PropCallbackNumber, val) as string;
+                    }
                 }
 
                 return val;

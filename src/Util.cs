@@ -50,11 +50,12 @@ namespace dravovio
         public static string GetServerNameFromADAttribute(LoginParam param)
         {
             string szServerName = "";
+            DirectoryEntry objStart = null;
+            DirectorySearcher adsSearcher = null;
+            DirectoryEntry dirEntry = null;
 
             try
             {
-                DirectoryEntry objStart;
-
                 if (!String.IsNullOrEmpty(param.Password))
                     objStart = new DirectoryEntry("LDAP://" + param.DomainName, param.UserName, param.Password);
                 else
@@ -64,7 +65,7 @@ namespace dravovio
 
                 objStart.AuthenticationType = at;
                 //set the search filter using our current identity
-                DirectorySearcher adsSearcher = new DirectorySearcher(objStart);
+                adsSearcher = new DirectorySearcher(objStart);
                 // The user name is escaped so characters like "*" or ")" cannot widen or break the
                 // filter.
                 adsSearcher.Filter = "(&(objectClass=user)(SAMAccountName=" + EscapeLdapFilterValue(param.UserName) + "))";
@@ -74,7 +75,7 @@ namespace dravovio
 
                 if ((resultSearch != null) && (resultSearch.Properties.Count > 0))
                 {
-                    DirectoryEntry dirEntry = resultSearch.GetDirectoryEntry();
+                    dirEntry = resultSearch.GetDirectoryEntry();
 
                     if (dirEntry != null && dirEntry.Properties.Contains("EvroTroServer"))
                     {
@@ -86,6 +87,16 @@ namespace dravovio
             catch (Exception ex)
             {
                 throw ex;
+            }
+            finally
+            {
+                // The entries and the searcher hold the directory connection.
+                if (dirEntry != null)
+                    dirEntry.Dispose();
+                if (adsSearcher != null)
+                    adsSearcher.Dispose();
+                if (objStart != null)
+                    objStart.Dispose();
             }
 
             return szServerName;
