@@ -209,16 +209,14 @@ namespace dravovio
                 cellMarker = cellMarker + cellSize;
                 strCellSize = strCellSize + "\\cellx" + cellMarker.ToString();
 
-                // Unlike the other sections, item names, times and the minutes label are inserted
-                // without RemoveBrackets, so braces or backslashes in them reach the RTF
-                // unchanged.
+                // Item names, times and the minutes label are escaped like the other sections.
                 string strItem = "\\pard\\intbl\\fs15 {[ItemText]} \\cell \n";
-                strItem = strItem.Replace("[ItemText]", mai.name);
+                strItem = strItem.Replace("[ItemText]", RemoveBrackets(mai.name));
                 strItems = strItems + strItem;
 
                 string strTime = "\\pard\\intbl\\fs15 {[ItemTime] [MinutesLabel]} \\cell \n";
-                strTime = strTime.Replace("[ItemTime]", mai.time);
-                strTime = strTime.Replace("[MinutesLabel]", mp.minutesLabel);
+                strTime = strTime.Replace("[ItemTime]", RemoveBrackets(mai.time));
+                strTime = strTime.Replace("[MinutesLabel]", RemoveBrackets(mp.minutesLabel));
                 strTimes = strTimes + strTime;
 
                 string strColor = "\\pard\\intbl\\fs10\\cbpat[ColorNum] \\cell \n";
@@ -245,7 +243,8 @@ namespace dravovio
 
         /// <summary>
         /// Lists each file as a hyperlink, one per line. Returns an empty string when there are no
-        /// files. URLs and names are inserted without escaping.
+        /// files. URLs and names are escaped, and a quote in a URL is percent-encoded so it cannot
+        /// end the link.
         /// </summary>
         private static string SetFiles(MeetingParams mp)
         {
@@ -260,8 +259,8 @@ namespace dravovio
             foreach (MeetingFile mf in mp.files)
             {
                 string filename = "{\\field{\\*\\fldinst{HYPERLINK \"[FileLink]\"}}\r\n{\\fldrslt{\\ul\\cf3 [FileName]}}}\r\n\\line";
-                filename = filename.Replace("[FileLink]", mf.url);
-                filename = filename.Replace("[FileName]", mf.filename);
+                filename = filename.Replace("[FileLink]", RemoveBrackets(mf.url).Replace("\"", "%22"));
+                filename = filename.Replace("[FileName]", RemoveBrackets(mf.filename));
                 filenames += filename;
             }
 

@@ -310,12 +310,11 @@ namespace dravovio
 			{
 				return "";
 			}
+			// Backslashes are doubled before the braces are escaped, so the backslash added before
+			// each brace stays single. HTML encoding runs last and leaves the backslashes untouched.
+			s = s.Replace(@"\", @"\\");
 			s = s.Replace("{", "\\{");
 			s = s.Replace("}", "\\}");
-			// Braces are escaped before backslashes, so "{" first becomes "\{" and then "\\{";
-			// reversing the two steps would leave a single backslash before each brace. HTML
-			// encoding runs last and leaves the backslashes untouched.
-			s = s.Replace(@"\", @"\\");
 			return WebUtility.HtmlEncode(s);
 
 		}
