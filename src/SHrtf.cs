@@ -85,7 +85,7 @@ namespace dravovio
             s = s.Replace("[Hostedby]", RemoveBrackets(mp.hostedbyText));
             s = s.Replace("[Host]", RemoveBrackets(mp.host));
 
-            s = s + rtfWhiteLine; ;
+            s = s + rtfWhiteLine;
 
             return s;
 
@@ -105,7 +105,7 @@ namespace dravovio
             s = s.Replace("[OverviewLabel]", RemoveBrackets(mp.overviewLabel));
             s = s.Replace("[OverviewText]", RemoveBrackets(mp.overview));
 
-            s = s + rtfWhiteLine; ;
+            s = s + rtfWhiteLine;
             return s;
 
         }
@@ -297,7 +297,7 @@ namespace dravovio
         public static byte[] GetRTFBody(MeetingParams mp)
         {
             string s = SetContent(mp);
-            return System.Text.Encoding.ASCII.GetBytes(s); ;
+            return System.Text.Encoding.ASCII.GetBytes(s);
         }
     }
 }

@@ -39,7 +39,7 @@ namespace dravovio
             if (String.IsNullOrEmpty(myParam.UserName))
                 myParam.UserName = Environment.UserName;
             
-            return GetServerNameFromADAttribute(myParam); ;
+            return GetServerNameFromADAttribute(myParam);
         }
 
         /// <summary>
