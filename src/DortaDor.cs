@@ -112,7 +112,6 @@ namespace dravovio
                 }
 
 
-                StringBuilder sb = new StringBuilder();
                 // Calendar folders can hold items that are not AppointmentItem. The failed cast is
                 // caught per item, so one bad item is logged and the search goes on.
                 foreach (object o in filteredCalendarItems)
@@ -303,9 +302,6 @@ namespace dravovio
                 // Create a new AppointmentItem object
                 if (mp.editMode == EditMode.ADD)
                 {
-                    var folder = objOLApp.Session.GetDefaultFolder(
-                                  Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderCalendar);
-
                     objappt = objOLApp.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olAppointmentItem);
                     objappt.MeetingStatus = OlMeetingStatus.olMeeting;
                 }
@@ -329,8 +325,7 @@ namespace dravovio
                     // with an exception.
                     if (objappt == null)
                     {
-                        var ex = new Exception("Cant find meeting");
-                        throw ex;
+                        throw new Exception("Cant find meeting");
                     }
                 }
 

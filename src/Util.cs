@@ -61,9 +61,7 @@ namespace dravovio
                 else
                     objStart = new DirectoryEntry("LDAP://" + param.DomainName);
 
-                AuthenticationTypes at = System.DirectoryServices.AuthenticationTypes.Secure;
-
-                objStart.AuthenticationType = at;
+                objStart.AuthenticationType = AuthenticationTypes.Secure;
                 //set the search filter using our current identity
                 adsSearcher = new DirectorySearcher(objStart);
                 // The user name is escaped so characters like "*" or ")" cannot widen or break the
