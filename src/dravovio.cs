@@ -426,7 +426,7 @@ namespace dravovio
 			}
 			
 			//Save it as RTF
-			((Microsoft.Office.Interop.Word._Document)wordApp.ActiveDocument).SaveAs(
+			wordApp.ActiveDocument.SaveAs(
 				ref objrtfPath, ref saveFormat, ref missing, ref missing, ref missing,
 				ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing,
 				ref missing, ref missing, ref missing);
