@@ -100,7 +100,7 @@ namespace dravovio
             {
 
                 // When the organizer's mailbox is not the one opened, the ewsUID does not match directly.
-                string gui = "";
+                string globalAppointmentId = "";
                 // Filter the meetings on the global appointment IDs for finding notification meetings
                 //NOTE - comparing Uids != comparing GlobalAppointmentIDs 
                 //We need to translate ewsUID to GlobalAppointmentID
@@ -108,7 +108,7 @@ namespace dravovio
                 {
                     // The UID is only translated for a delegate calendar or when it contains a
                     // hyphen. Otherwise it is compared to GlobalAppointmentID as given.
-                    gui = FromUniqueIdToGlobalAppointmentId(mp.ewsUID);
+                    globalAppointmentId = FromUniqueIdToGlobalAppointmentId(mp.ewsUID);
                 }
 
 
@@ -123,7 +123,7 @@ namespace dravovio
                         {
                             // An item matches if its GlobalAppointmentID equals either the raw UID
                             // or the translated one, so one loop covers both forms.
-                            if (mp.ewsUID == thisAppItem.GlobalAppointmentID || gui == thisAppItem.GlobalAppointmentID)
+                            if (mp.ewsUID == thisAppItem.GlobalAppointmentID || globalAppointmentId == thisAppItem.GlobalAppointmentID)
                                 return thisAppItem;
                         }
                     }

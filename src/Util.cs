@@ -254,17 +254,17 @@ namespace dravovio
         }
 
         /// <summary>
-        /// Skips folders whose MAPI property 0x10F4000B reads true. A folder where the property
-        /// cannot be read is kept.
+        /// Skips folders whose hidden attribute, MAPI property 0x10F4000B, reads true. A folder
+        /// where the property cannot be read is kept.
         /// </summary>
         private static bool SkipSpecialFolder(Microsoft.Office.Interop.Outlook.MAPIFolder folder)
         {
             bool? returnval = false;
             try
             {
-                string internetArticleNumber = "http://schemas.microsoft.com/mapi/proptag/0x10F4000B";
+                string attributeHidden = "http://schemas.microsoft.com/mapi/proptag/0x10F4000B";
 
-                returnval = folder.PropertyAccessor.GetProperty(internetArticleNumber);
+                returnval = folder.PropertyAccessor.GetProperty(attributeHidden);
                 return (bool)returnval;
             }
             catch (Exception)
