@@ -194,7 +194,7 @@ namespace dravovio
             // which is 8600 twips. For example, 25% gives (int)(0.25 * 8600) = 2150 twips.
             const int MINCELLSIZE = 200;
 
-            string strCellSize = "\\cellx200";
+            string strCellSize = "\\cellx" + MINCELLSIZE;
             string strItems = "";
             string strTimes = "";
             string strColors = "";
@@ -205,7 +205,7 @@ namespace dravovio
             {
                 // Cell boundaries are cumulative positions, not widths. If the percents add up to
                 // more than 100, the boundaries run past the closing \cellx9000.
-                int cellSize = (int)(((double)mai.percent / 100) * (9000 - MINCELLSIZE - 200));
+                int cellSize = (int)(((double)mai.percent / 100) * (9000 - MINCELLSIZE - MINCELLSIZE));
                 cellMarker = cellMarker + cellSize;
                 strCellSize = strCellSize + "\\cellx" + cellMarker.ToString();
 
