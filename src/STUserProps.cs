@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Win32;
 using Microsoft.Office.Interop.Outlook;
-using System.Runtime.InteropServices;
 
 namespace dravovio
 {

@@ -4,7 +4,6 @@ using Microsoft.Win32;
 using System;
 using System.DirectoryServices;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Web.Script.Serialization;
 
